@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.IO;
+using System.IO.IsolatedStorage;
+
+namespace AppAllianceSDK
+{
+    /// <summary>
+    /// Each report is kept as its own file under AppUnion, and the prefix plus a timestamp makes up
+    /// the file name.
+    /// </summary>
+    internal class IOUtil
+    {
+        private static string GetFileName(string filePrefix)
+        {
+            string fName = "AppUnion\\" + filePrefix;
+            // DateTime.ToString uses the current culture. Slashes, colons and spaces are swapped
+            // for '-' so the text is valid in a file name. Two writes within the same second get
+            // the same name, and FileMode.Create overwrites the earlier one.
+            fName += System.DateTime.Now.ToString();
+            fName = fName.Replace('/', '-');
+            fName = fName.Replace(':', '-');
+            fName = fName.Replace(' ', '-');
+            fName += ".txt";
+            return fName;
+        }
+
+        public static void Write(string filePrefix, string content)
+        {
+            IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
+            if (!iso.DirectoryExists("AppUnion"))
+                iso.CreateDirectory("AppUnion");
+            string fileName = GetFileName(filePrefix);
+            using (StreamWriter writer = new StreamWriter(new IsolatedStorageFileStream(fileName, FileMode.Create, IsolatedStorageFile.GetUserStoreForApplication())))
+            {
+                writer.WriteLine(content);
+            }
+        }
+
+        public static string Read(string filePrefix)
+        {
+            IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
+            if (!iso.DirectoryExists("AppUnion"))
+                return null;
+            // GetFileNames returns bare names without the directory, which is why the directory is
+            // put back in front below.
+            string[] files = iso.GetFileNames("AppUnion\\" + filePrefix + "*");
+            
+            // Only the first matching file is read and deleted on each call. Callers repeat the
+            // call to drain the rest.
+            if (files.Length <= 0)
+                return null;
+            StringBuilder sb = new StringBuilder();
+            if (files.Length > 0)
+            {
+                using (IsolatedStorageFileStream r = new IsolatedStorageFileStream("AppUnion\\" + files[0], FileMode.Open, IsolatedStorageFile.GetUserStoreForApplication()))
+                {
+                    using (BinaryReader br = new BinaryReader(r))
+                    {
+                        byte[] data = new byte[r.Length];
+                        br.Read(data, 0, data.Length);
+                        sb.Append(Encoding.UTF8.GetString(data, 0, data.Length));
+                        sb.Append("\n");
+                    }
+                }
+                iso.DeleteFile("AppUnion\\" + files[0]);
+            }
+            
+            return sb.ToString();
+        }
+    }
+}
