@@ -14,7 +14,7 @@ namespace AppAllianceSDK
     {
         private static string GetFileName(string filePrefix)
         {
-            string fName = "AppUnion\\" + filePrefix;
+            string fName = filePrefix;
             // DateTime.ToString uses the current culture. Slashes, colons and spaces are swapped
             // for '-' so the text is valid in a file name. Two writes within the same second get
             // the same name, and FileMode.Create overwrites the earlier one.
@@ -23,7 +23,7 @@ namespace AppAllianceSDK
             fName = fName.Replace(':', '-');
             fName = fName.Replace(' ', '-');
             fName += ".txt";
-            return fName;
+            return "AppUnion/" + fName;
         }
 
         public static void Write(string filePrefix, string content)
@@ -45,7 +45,7 @@ namespace AppAllianceSDK
                 return null;
             // GetFileNames returns bare names without the directory, which is why the directory is
             // put back in front below.
-            string[] files = iso.GetFileNames("AppUnion\\" + filePrefix + "*");
+            string[] files = iso.GetFileNames("AppUnion/" + filePrefix + "*");
             
             // Only the first matching file is read and deleted on each call. Callers repeat the
             // call to drain the rest.
@@ -54,7 +54,7 @@ namespace AppAllianceSDK
             StringBuilder sb = new StringBuilder();
             if (files.Length > 0)
             {
-                using (IsolatedStorageFileStream r = new IsolatedStorageFileStream("AppUnion\\" + files[0], FileMode.Open, IsolatedStorageFile.GetUserStoreForApplication()))
+                using (IsolatedStorageFileStream r = new IsolatedStorageFileStream("AppUnion/" + files[0], FileMode.Open, IsolatedStorageFile.GetUserStoreForApplication()))
                 {
                     using (BinaryReader br = new BinaryReader(r))
                     {
@@ -64,7 +64,7 @@ namespace AppAllianceSDK
                         sb.Append("\n");
                     }
                 }
-                iso.DeleteFile("AppUnion\\" + files[0]);
+                iso.DeleteFile("AppUnion/" + files[0]);
             }
             
             return sb.ToString();
