@@ -21,14 +21,13 @@ namespace Tests
         {
             AppAlliance.OnActivated(null, null);
             Assert.False(AppAlliance.AppClickedEvent("early"));
+            AppAlliance.OnDeActivated();
+            Assert.Empty(Stored());
 
             AppAlliance.Init("Store", "1.0");
-            Assert.True(AppAlliance.AppClickedEvent("app1", "P3"));
+            Assert.True(AppAlliance.AppClickedEvent("app1"));
             AppAlliance.OnDeActivated();
-
-            JsonElement click = Assert.Single(OnlyReport().GetProperty("click").EnumerateArray());
-            Assert.Equal("app1", click.GetProperty("appId").GetString());
-            Assert.Equal("P3", click.GetProperty("position").GetString());
+            Assert.Contains("\"appId\":\"app1\"", Assert.Single(Stored()));
         }
 
         [Fact]
@@ -53,9 +52,8 @@ namespace Tests
                 Assert.Equal("1.0", report.GetProperty("version").GetString());
                 Assert.NotEmpty(Convert.FromBase64String(report.GetProperty("device").GetString()));
                 JsonElement[] clicks = report.GetProperty("click").EnumerateArray().ToArray();
-                Assert.Equal(new[] { "app1", "app2" }, clicks.Select(c => c.GetProperty("appId").GetString()));
-                Assert.Equal(new[] { "P1", "P2" }, clicks.Select(c => c.GetProperty("position").GetString()));
-                DateTime.Parse(clicks[0].GetProperty("time").GetString());
+                Assert.Equal(new[] { "app1:P1", "app2:P2" }, clicks.Select(c => c.GetProperty("appId").GetString() + ":" + c.GetProperty("position").GetString()));
+                Assert.True(clicks[1].GetProperty("time").GetDateTime() <= DateTime.Now);
             }
         }
 
@@ -109,8 +107,7 @@ namespace Tests
                 deadEnd.AcceptTcpClient().Close();
             }
 
-            WaitFor(() => Stored().Length == 1);
-            Assert.Equal(report.Trim(), Stored()[0].Trim());
+            WaitFor(() => Stored().Select(stored => stored.Trim()).SequenceEqual(new[] { report.Trim() }));
             Assert.False(deadEnd.Pending());
             deadEnd.Stop();
         }

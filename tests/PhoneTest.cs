@@ -91,9 +91,18 @@ namespace Tests
             }).ToArray();
         }
 
+        // The condition may read a file that is being written or deleted.
         protected static void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++) Thread.Sleep(100);
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    if (condition()) return;
+                }
+                catch (IOException) { }
+                Thread.Sleep(100);
+            }
             Assert.True(condition());
         }
     }
