@@ -46,6 +46,7 @@ namespace Tests
                 AppAlliance.AppClickedEvent("app1");
                 AppAlliance.AppClickedEvent("app2", "P2");
                 trigger();
+                FirstApplication.RaiseExit(); // the app exits later, with no new tap to store
 
                 JsonElement report = OnlyReport();
                 Assert.Equal("Store", report.GetProperty("client").GetString());
@@ -64,8 +65,7 @@ namespace Tests
             {
                 AppAlliance.OnActivated("Store", "1.0");
                 AppAlliance.AppClickedEvent(id);
-                AppAlliance.OnDeActivated();
-                Thread.Sleep(1100); // a report's file is named by the second
+                AppAlliance.OnDeActivated(); // both within one second
             }
             Assert.Equal(2, Stored().Length);
 

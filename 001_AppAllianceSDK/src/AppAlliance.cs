@@ -256,6 +256,7 @@ namespace AppAllianceSDK
                 {
                     string dumpInfo = DumpInfo();
                     IOUtil.Write(PREFIX, dumpInfo);
+                    Clicks.Clear();
                 }
             }
             catch { }

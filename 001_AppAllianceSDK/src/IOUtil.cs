@@ -16,9 +16,9 @@ namespace AppAllianceSDK
         {
             string fName = filePrefix;
             // DateTime.ToString uses the current culture. Slashes, colons and spaces are swapped
-            // for '-' so the text is valid in a file name. Two writes within the same second get
-            // the same name, and FileMode.Create overwrites the earlier one.
-            fName += System.DateTime.Now.ToString();
+            // for '-' so the text is valid in a file name. A random part keeps two writes within
+            // the same second apart, so FileMode.Create never overwrites an earlier report.
+            fName += System.DateTime.Now.ToString() + "-" + Guid.NewGuid().ToString("N");
             fName = fName.Replace('/', '-');
             fName = fName.Replace(':', '-');
             fName = fName.Replace(' ', '-');
@@ -28,11 +28,11 @@ namespace AppAllianceSDK
 
         public static void Write(string filePrefix, string content)
         {
-            IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
             if (!iso.DirectoryExists("AppUnion"))
                 iso.CreateDirectory("AppUnion");
             string fileName = GetFileName(filePrefix);
-            using (StreamWriter writer = new StreamWriter(new IsolatedStorageFileStream(fileName, FileMode.Create, IsolatedStorageFile.GetUserStoreForApplication())))
+            using (StreamWriter writer = new StreamWriter(new IsolatedStorageFileStream(fileName, FileMode.Create, iso)))
             {
                 writer.WriteLine(content);
             }
@@ -40,7 +40,7 @@ namespace AppAllianceSDK
 
         public static string Read(string filePrefix)
         {
-            IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile iso = IsolatedStorageFile.GetUserStoreForApplication();
             if (!iso.DirectoryExists("AppUnion"))
                 return null;
             // GetFileNames returns bare names without the directory, which is why the directory is
@@ -54,7 +54,7 @@ namespace AppAllianceSDK
             StringBuilder sb = new StringBuilder();
             if (files.Length > 0)
             {
-                using (IsolatedStorageFileStream r = new IsolatedStorageFileStream("AppUnion/" + files[0], FileMode.Open, IsolatedStorageFile.GetUserStoreForApplication()))
+                using (IsolatedStorageFileStream r = new IsolatedStorageFileStream("AppUnion/" + files[0], FileMode.Open, iso))
                 {
                     using (BinaryReader br = new BinaryReader(r))
                     {
