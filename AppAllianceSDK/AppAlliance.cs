@@ -266,9 +266,7 @@ namespace AppAllianceSDK
         {
             try
             {
-                string info = IOUtil.Read(PREFIX);
-
-                return info;
+                return IOUtil.Read(PREFIX);
             }
             catch { }
 
