@@ -61,7 +61,7 @@ namespace PicturePassword
         {
             string o = "";
             if (e.IsValid) {
-                o += "" + "Identity Valid.";
+                o += "Identity Valid.";
 
                 if (e.ValidityMode == Mode.Reset)
                     o += "Draw new password gesture to set";
@@ -69,7 +69,7 @@ namespace PicturePassword
                     o += "Choose a new picture.";
             }
             else {
-                o += "" + "Identity Invalid! Operation cannot be proceeded!";
+                o += "Identity Invalid! Operation cannot be proceeded!";
             }
             // The result is shown as a status-bar notice that hides itself after three seconds.
             LZGlobals.TrayMessage(o);
@@ -78,20 +78,13 @@ namespace PicturePassword
         void picPass_PasswordSetEventHandler(object sender, EventArgs e)
         {
             LZGlobals.TrayMessage("Password is set!");
-
-            for (int i = 0; i < 3; i++)
-            {
-            }
         }
 
         private void btnCheckRec_Click(object sender, RoutedEventArgs e)
         {
             try {
-                {
-
                 picPass.CheckPassword();
-                    LZGlobals.TrayMessage("Draw password gesture to check");
-                }
+                LZGlobals.TrayMessage("Draw password gesture to check");
             } catch (Exception ex) {
                 MessageBox.Show(ex.ToString());
             }
@@ -99,9 +92,6 @@ namespace PicturePassword
 
         void picPass_PasswordCheckedEventHandler(object sender, CheckResultEventArgs e)
         {
-
-            for (int i = 0; i < 3; i++) {
-            }
             if (e.IsMatched)
             {
                 LZGlobals.TrayMessage("Matched!");
@@ -125,8 +115,6 @@ namespace PicturePassword
 
         private async void btnPic_Click(object sender, RoutedEventArgs e)
         {
-            bool found = true;
-
             try
             {
                 // Changing the picture first asks for the current gesture; the identity result
@@ -153,8 +141,7 @@ namespace PicturePassword
         {
             if (picPass.IsPasswordSet == true)
             {
-                var res = await picPass.AuthenticateUser();
-                bool isMatch = res;
+                bool isMatch = await picPass.AuthenticateUser();
                 // The result is shown as the word True or False after "Password is ".
                 LZGlobals.MessageBoxShow("Password is " + isMatch);
             }
