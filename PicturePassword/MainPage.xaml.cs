@@ -59,20 +59,20 @@ namespace PicturePassword
         /// </summary>
         void picPass_IdentityValidatedEventHandler(object sender, IdentityValitatedEventArgs e)
         {
-            string o = "";
+            string message = "";
             if (e.IsValid) {
-                o += "Identity Valid.";
+                message += "Identity Valid.";
 
                 if (e.ValidityMode == Mode.Reset)
-                    o += "Draw new password gesture to set";
+                    message += "Draw new password gesture to set";
                 else if (e.ValidityMode == Mode.ChangePicture)
-                    o += "Choose a new picture.";
+                    message += "Choose a new picture.";
             }
             else {
-                o += "Identity Invalid! Operation cannot be proceeded!";
+                message += "Identity Invalid! Operation cannot be proceeded!";
             }
             // The result is shown as a status-bar notice that hides itself after three seconds.
-            LZGlobals.TrayMessage(o);
+            LZGlobals.TrayMessage(message);
         }
 
         void picPass_PasswordSetEventHandler(object sender, EventArgs e)

@@ -20,8 +20,8 @@ namespace TorroRa
         /// </summary>
         public static bool defaultIsVisiable = SystemTray.IsVisible;
 
-        private static ProgressIndicator pi2;
-        private static DispatcherTimer dtt;
+        private static ProgressIndicator progressIndicator;
+        private static DispatcherTimer hideTimer;
         private static EventHandler h;
 
 
@@ -128,38 +128,38 @@ namespace TorroRa
         public static void TrayMessage(string Message, bool IndeterminateIndicator = false, double PIValue = 0.0, bool aliveUntilSleep = false)
         {
             SystemTray.IsVisible = true;
-            pi2 = new ProgressIndicator();
-            pi2.Text = Message;
-            pi2.IsIndeterminate = IndeterminateIndicator;
-            pi2.Value = PIValue;
-            pi2.IsVisible = true;
-            SystemTray.ProgressIndicator = pi2;
+            progressIndicator = new ProgressIndicator();
+            progressIndicator.Text = Message;
+            progressIndicator.IsIndeterminate = IndeterminateIndicator;
+            progressIndicator.Value = PIValue;
+            progressIndicator.IsVisible = true;
+            SystemTray.ProgressIndicator = progressIndicator;
 
             // A pending timer from an earlier notice is stopped so it cannot hide this newer
             // notice early.
-            if (dtt != null && dtt.IsEnabled == true)
+            if (hideTimer != null && hideTimer.IsEnabled == true)
             {
-                dtt.Stop();
+                hideTimer.Stop();
             }
 
             if (!aliveUntilSleep)
             {
-                dtt = new DispatcherTimer();
+                hideTimer = new DispatcherTimer();
                 // Notices hide themselves three seconds after the last call.
-                dtt.Interval = new TimeSpan(0, 0, 3);
-                dtt.Tick += (object s, EventArgs e) => { 
-                    if (pi2.IsVisible == true)
+                hideTimer.Interval = new TimeSpan(0, 0, 3);
+                hideTimer.Tick += (object s, EventArgs e) => { 
+                    if (progressIndicator.IsVisible == true)
                     {
-                        pi2.Text = "";
-                        pi2.IsIndeterminate = false;
-                        pi2.IsVisible = false;
+                        progressIndicator.Text = "";
+                        progressIndicator.IsIndeterminate = false;
+                        progressIndicator.IsVisible = false;
                     }
                     // The tray goes back to the visibility recorded at startup, not to whatever it
                     // was just before this notice.
                     Microsoft.Phone.Shell.SystemTray.IsVisible = LZGlobals.defaultIsVisiable;
-                    dtt.Stop();
+                    hideTimer.Stop();
                 };
-                dtt.Start();
+                hideTimer.Start();
             }
         }
 
@@ -200,7 +200,7 @@ namespace TorroRa
         public static string GetVisibleSizeString(float sizeInBytes)
         {
             string sizeAsString = "";
-            string out1 = "";
+            string result = "";
             try 
             {
                 // Units step by 1024: 1536 gives "1.50 KB" and 3145728 gives "3.00 MB".
@@ -229,13 +229,13 @@ namespace TorroRa
                     sizeAsString = sizeInGb.ToString("0.00") + " GB";
                 }
 
-                out1 = sizeAsString;
+                result = sizeAsString;
             }
             catch (Exception ex)
             {
-                out1 = "Error!";
+                result = "Error!";
             }
-            return out1;
+            return result;
         }
     }
 }
