@@ -101,6 +101,7 @@ namespace Tests
                     if (condition()) return;
                 }
                 catch (IOException) { }
+                catch (IsolatedStorageException) { }
                 Thread.Sleep(100);
             }
             Assert.True(condition());
